@@ -1,0 +1,370 @@
+using libmpv.Extensions;
+using libmpv.HttpWeb;
+using libmpv.Json;
+using torvizo_player.M3U;
+using torvizo_player.M3U.Models;
+using torvizo_player.M3U.Xtream.Entities;
+using torvizo_player.MainWindow;
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+
+public sealed class PortalClient
+{
+    private enum RequestKind
+    {
+        PlayerInfo = 0,
+        Panel = 1,
+        LiveStreams = 2,
+        LiveStreamsByCategory = 3,
+        VodCategories = 4,
+        SeriesList = 5,
+        SeriesByCategory = 6,
+        SeriesCategories = 7,
+        SeriesInfo = 8,
+        VodStreams = 9,
+        VodStreamsByCategory = 10,
+        LiveCategories = 11,
+        DefaultEpg = 12,
+        EpgForStream = 13,
+        PlayerApiRaw = 14
+    }
+
+    static string _ThisUrl;
+    static string _UserName;
+    static string _Password;
+    static string _realUrl;
+    public static string GetServerUrl() => _ThisUrl;
+    public static void SetServerUrl(string value) => _ThisUrl = value;
+    public static string GetUserName() => _UserName;
+    public static void SetUserName(string value) => _UserName = value;
+    public static string GetPassword() => _Password;
+    public static void SetPassword(string value) => _Password = value;
+    public static string GetPathPrefix() => _realUrl;
+    public static void SetPathPrefix(string value) => _realUrl = value.Any() ? value.Replace("https", "http").Replace("\"", "") : "";
+
+    public static async Task<PortalItem> LoadPortalAsync(string url, string httpProxy, string userName, string password, CancellationToken token)
+    {
+        if (url.IsNullOrEmpty())
+            return new PortalItem(null, null, null, null, PortalType.UserPass, null);
+
+        try
+        {
+            SetServerUrl(url); SetUserName(userName); SetPassword(password);
+
+            XtreamPlayerApi pApi = await LoadPlayerApiAsync(token);
+            if (pApi == null) return null;
+
+            var user = new MagUserInfo
+            {
+                status = pApi.user_info.status,
+                active_cons = pApi.user_info.active_cons,
+                max_connections = pApi.user_info.max_connections,
+                exp_date = pApi.user_info.exp_date,
+                username = pApi.user_info.username,
+                password = pApi.user_info.password
+            };
+
+            if (pApi.server_info.url.Any())
+            {
+                var sposts = url.Split(':')[0];
+
+                SetServerUrl( pApi.server_info.port.Any() ? sposts+"://" + pApi.server_info.url + ":" + pApi.server_info.port : sposts + "://" + pApi.server_info.url);
+                if (httpProxy.Any())
+                {
+                    SetServerUrl( GetServerUrl() + httpProxy);
+                }
+                SetUserName(pApi.user_info.username.TrimFast());
+                SetPassword(pApi.user_info.password.TrimFast());                
+            }
+
+            var livecats = await LoadLiveCategoriesAsync(token);
+            var vodcats = await LoadVodCategoriesAsync(token);
+            var seriescats = await LoadSeriesCategoriesAsync(token);
+            return new PortalItem(null, livecats, vodcats, seriescats, PortalType.UserPass, user);
+        }
+        catch
+        {
+            return new PortalItem(null, null, null, null, PortalType.UserPass, null);
+        }
+    }
+    private static async Task<T> CreateGet<T>(string url, string postData, CancellationToken token)
+    {
+        return await Task.Run(() =>
+        {
+            try
+            {
+                T model=default;
+                var uri = new Uri(url); 
+                using (var htweb = new HttpWebClient())
+                {
+                    htweb.UserAgent = GetPathPrefix();
+                    htweb.Referer = $"{uri.Host}:{uri.Port}";
+                    htweb.Accept = HttpHeaders.allaccept;
+                    htweb.HttpProxy = PortalClient2.GetHttpProxy();
+                    string str = !string.IsNullOrEmpty(postData) ? htweb.PostString(url, postData) : htweb.GetString(url);
+                    if (str.Any())
+                    {
+                        model = JsonSerializer.DeserializeObject<T>(str);
+                    }
+                }
+               return model;
+            }
+            catch
+            {
+                return default;
+
+            }
+        }, token).ConfigureAwait(false);
+    }
+    private static async Task<T> RequestAsync<T>(string argument, RequestKind kind, CancellationToken token)
+    {
+        switch (kind)
+        {
+            case RequestKind.PlayerInfo:
+                return await CreateGet<T>($"{GetServerUrl()}/username={GetUserName()}&password={GetPassword()}", null, token);
+            case RequestKind.Panel:
+                return await CreateGet<T>($"{GetServerUrl()}/username={GetUserName()}&password={GetPassword()}", null, token);
+            case RequestKind.LiveStreams:
+                return await CreateGet<T>($"{GetServerUrl()}/", $"username={GetUserName()}&password={GetPassword()}&action=get_live_streams", token);
+            case RequestKind.LiveStreamsByCategory:
+                return await CreateGet<T>($"{GetServerUrl()}/", $"username={GetUserName()}&password={GetPassword()}&action=get_live_streams&category_id={argument}", token);
+            case RequestKind.VodCategories:
+                return await CreateGet<T>($"{GetServerUrl()}/", $"username={GetUserName()}&password={GetPassword()}&action=get_vod_categories", token);
+            case RequestKind.SeriesList:
+                return await CreateGet<T>($"{GetServerUrl()}/", $"username={GetUserName()}&password={GetPassword()}&action=get_series", token);
+            case RequestKind.SeriesByCategory:
+                return await CreateGet<T>($"{GetServerUrl()}/", $"username={GetUserName()}&password={GetPassword()}&action=get_series&category_id={argument}", token);
+            case RequestKind.SeriesCategories:
+                return await CreateGet<T>($"{GetServerUrl()}/", $"username={GetUserName()}&password={GetPassword()}&action=get_series_categories", token);
+            case RequestKind.SeriesInfo:
+                return await CreateGet<T>($"{GetServerUrl()}/", $"username={GetUserName()}&password={GetPassword()}&action=get_series_info&series_id={argument}", token);
+            case RequestKind.VodStreams:
+                return await CreateGet<T>($"{GetServerUrl()}/", $"username={GetUserName()}&password={GetPassword()}&action=get_vod_streams", token);
+            case RequestKind.VodStreamsByCategory:
+                return await CreateGet<T>($"{GetServerUrl()}/", $"username={GetUserName()}&password={GetPassword()}&action=get_vod_streams&category_id={argument}", token);
+            case RequestKind.LiveCategories:
+                return await CreateGet<T>($"{GetServerUrl()}/", $"username={GetUserName()}&password={GetPassword()}&action=get_live_categories", token);
+            case RequestKind.DefaultEpg:
+                return await CreateGet<T>($"{GetServerUrl()}/", $"username={GetUserName()}&password={GetPassword()}&action=get_simple_data_table&stream_id={argument}", token);
+            case RequestKind.EpgForStream:
+                return await CreateGet<T>($"{GetServerUrl()}/", $"username={GetUserName()}&password={GetPassword()}&action=get_simple_data_table&stream_id={argument}", token);
+            case RequestKind.PlayerApiRaw:
+                return await CreateGet<T>($"{GetServerUrl()}/username={GetUserName()}&password={GetPassword()}", null, token);
+            default:
+                return default;
+        }
+    }
+    public static async Task<XtreamPlayerApi> LoadPlayerApiAsync(CancellationToken token)
+    {
+        if (GetServerUrl().IsNullOrEmpty())
+            return null;
+
+        XtreamPlayerApi model = await LoadPlayerInfoAsync(token);
+      
+        
+        if (model == null)
+        {
+            model = await LoadPlayerInfoFallbackAsync(token);            
+            
+        }
+        
+        return model;
+    }
+    public static async Task<XtreamPlayerApi> LoadPlayerInfoAsync(CancellationToken token)
+    {
+        return await RequestAsync<XtreamPlayerApi>(null, RequestKind.PlayerInfo, token);
+    }
+    public static async Task<XtreamPlayerApi> LoadPlayerInfoFallbackAsync(CancellationToken token)
+    {
+        return await RequestAsync<XtreamPlayerApi>(null, RequestKind.Panel, token);
+    }
+    public static async Task<XtreamPlayerApi> LoadPlayerApiRawAsync(CancellationToken token)
+    {
+        return await RequestAsync<XtreamPlayerApi>(null, RequestKind.PlayerApiRaw, token);
+    }
+    public static async Task<XtreamPanel> LoadPanelAsync(CancellationToken token)
+    {
+        return await RequestAsync<XtreamPanel>(null, RequestKind.Panel, token);
+    }
+    public static async Task<PortalItem> LoadLiveChannelEntriesAsync(string myUrl, CancellationToken token)
+    {
+        if (GetServerUrl().IsNullOrEmpty())
+            return new PortalItem(null, null, null, null, PortalType.UserPass, null);
+        List<M3UEntry> liveChanels = null;
+        try
+        {
+            var items = myUrl.Any() ? await LoadLiveStreamsByCategoryAsync(myUrl, token) : await LoadLiveStreamsAsync(token);
+            if (items != null && items.Count > 0)
+            {
+                var VSize = ConfigMng.Instance.LogoSize;
+                liveChanels = new List<M3UEntry>(items.Count);
+                items.ForEachEnumerable((result, i) =>
+                {
+                    liveChanels.Add(new M3UEntry(i + 1, result.name, result.stream_id.ToString(), result.stream_icon, VSize, ".ts", "", result.epg_channel_id, 0, UrlTypeEnum.Live));
+           
+                }, 1, token);
+            }
+        }
+        catch { }
+        return new PortalItem(null, liveChanels, null, null, PortalType.UserPass, null);
+    }
+
+    public static async Task<PortalItem> LoadChannelEntriesAsync(string myUrl, CancellationToken token)
+    {
+        if (GetServerUrl().IsNullOrEmpty())
+            return new PortalItem(null, null, null, null, PortalType.UserPass, null);
+        List<M3UEntry> vodGroups = null;
+        try
+        {
+            var items = myUrl.Any() ? await LoadVodStreamsByCategoryAsync(myUrl, token) : await LoadVodStreamsAsync(token);
+            if (items != null && items.Count > 0)
+            {
+                var VSize = ConfigMng.Instance.LogoSize;
+                vodGroups = new List<M3UEntry>(items.Count);
+                items.ForEachEnumerable((result, i) =>
+                {
+                    vodGroups.Add(new M3UEntry(i + 1, result.name, result.stream_id.ToString(), result.stream_icon, VSize, result.container_extension, "", "", 0, UrlTypeEnum.Vod));
+                }, 1, token);
+            }
+        }
+        catch { }
+
+        return new PortalItem(null, vodGroups, null, null, PortalType.UserPass, null);
+    }
+ 
+    public static async Task<PortalItem> LoadSeriesEntriesAsync(string myUrl, CancellationToken token)
+    {
+        if (GetServerUrl().IsNullOrEmpty() || myUrl.IsNullOrEmpty())
+            return new PortalItem(null, null, null, null, PortalType.UserPass, null);
+        List<M3UEntry> seriesGroups = null;
+        try
+        {
+            var items = await LoadSeriesByCategoryAsync(myUrl, token);
+            if (items != null && items.Count > 0)
+            {
+                var idx = 1;
+                var VSize = ConfigMng.Instance.LogoSize;
+                seriesGroups = new List<M3UEntry>(items.Count);
+                items.ForEachEnumerable((result) =>
+                {
+                    seriesGroups.Add(new M3UEntry(idx++, result.name, result.series_id.ToString(), result.cover, VSize, ".mp4", "", result.plot, 0, UrlTypeEnum.Series));
+                }, token);
+            }
+        }
+        catch { }
+        return new PortalItem(null, seriesGroups, null, null, PortalType.UserPass, null);
+    }
+
+    public static async Task<PortalItem> LoadSeriesEpisodesAsync(string userId, CancellationToken token)
+    {         
+        if (GetServerUrl().IsNullOrEmpty() || userId.IsNullOrEmpty())
+            return new PortalItem(null, null, null, null, PortalType.UserPass, null);
+        List<M3UEntry> seriesGroups = null;
+        
+        try
+        {
+            var seriesInfo = await LoadSeriesInfoAsync(userId, token);
+            if (seriesInfo?.episodes != null && seriesInfo.episodes.Count>0)
+            {
+                var idx = 1;
+                var vSize = ConfigMng.Instance.LogoSize;
+                seriesGroups = new List<M3UEntry>(seriesInfo.episodes.Count);
+                seriesInfo.episodes.ForEachEnumerable((episodes) =>
+                {
+                    episodes.Value.ForEachEnumerable((episode) =>
+                    {
+                        seriesGroups.Add(new M3UEntry(idx++, episode.title, episode.id.ToString(),
+                            episode.info?.movie_image, vSize, episode.container_extension, "", episode.info?.plot,
+                            0,
+                            UrlTypeEnum.Series));
+                    }, token);
+                }, token);
+            }
+        }
+        catch
+        {
+        }
+        return new PortalItem(null, seriesGroups, null, null, PortalType.UserPass, null);
+    }
+
+    public static async Task<PortalItem> LoadPortalByModeAsync(string id, int mode, CancellationToken token)
+    {
+        switch (mode)
+        {
+            case 1:
+                return await LoadSeriesEntriesAsync(id, token);
+            case 2:
+                return await LoadSeriesEpisodesAsync(id, token);
+            default:
+                return new PortalItem(null, new List<M3UEntry>(), null, null, PortalType.UserPass, null);
+        }
+    }
+    public static async Task<List<XtreamCategory>> LoadLiveCategoriesAsync(CancellationToken token)
+    {
+        return await RequestAsync<List<XtreamCategory>>(null, RequestKind.LiveCategories, token);
+    }
+
+    public static async Task<List<XtreamCategory>> LoadVodCategoriesAsync(CancellationToken token)
+    {
+        return await RequestAsync<List<XtreamCategory>>(null, RequestKind.VodCategories, token);
+    }
+    public static async Task<List<XtreamCategory>> LoadSeriesCategoriesAsync(CancellationToken token)
+    {
+        return await RequestAsync<List<XtreamCategory>>(null, RequestKind.SeriesCategories, token);
+    }
+    public static async Task<List<XtreamChannels>> LoadLiveStreamsByCategoryAsync(string categoryId, CancellationToken token)
+    {
+        return await RequestAsync<List<XtreamChannels>>(categoryId, RequestKind.LiveStreamsByCategory, token);
+    }
+
+    public static async Task<List<XtreamChannels>> LoadLiveStreamsAsync(CancellationToken token)
+    {
+        return await RequestAsync<List<XtreamChannels>>(null, RequestKind.LiveStreams, token);
+    }
+  
+    public static async Task<List<XtreamChannels>> LoadVodStreamsByCategoryAsync(string categoryId, CancellationToken token)
+    {
+        return await RequestAsync<List<XtreamChannels>>(categoryId, RequestKind.VodStreamsByCategory, token);
+    }
+    public static async Task<List<XtreamChannels>> LoadVodStreamsAsync(CancellationToken token)
+    {
+        return await RequestAsync<List<XtreamChannels>>(null, RequestKind.VodStreams, token);
+    }
+ 
+    public static async Task<List<XtreamSeries>> LoadSeriesListAsync(CancellationToken token)
+    {
+        return await RequestAsync<List<XtreamSeries>>(null, RequestKind.SeriesList, token);
+    }
+    public static async Task<List<XtreamSeries>> LoadSeriesByCategoryAsync(string categoryId, CancellationToken token)
+    {
+        return await RequestAsync<List<XtreamSeries>>(categoryId, RequestKind.SeriesByCategory, token);
+    }
+
+    public static async Task<XtreamSeriesInfo> LoadSeriesInfoAsync(string streamId, CancellationToken token)
+    {
+        return await RequestAsync<XtreamSeriesInfo>(streamId, RequestKind.SeriesInfo, token);
+    }
+  
+    public static async Task<XtreamEpgListings> LoadEpgOrEmptyAsync(string streamId, CancellationToken token)
+    {
+        if (GetServerUrl().IsNullOrEmpty()) return null;
+        return await LoadEpgForStreamAsync(streamId, token);
+    }
+    public static async Task<XtreamEpgListings> LoadEpgForStreamAsync(string streamId, CancellationToken token)
+    {
+        return await RequestAsync<XtreamEpgListings>(streamId, RequestKind.EpgForStream, token);
+    }
+    public static async Task<XtreamEpgListings> LoadDefaultEpgAsync(CancellationToken token)
+    {
+        return await RequestAsync<XtreamEpgListings>(null, RequestKind.DefaultEpg, token);
+    }
+    public static string BuildStreamUrl(string live, UrlTypeEnum urlType, string pathType, string chnnelid)
+    {
+        if (GetServerUrl().IsNullOrEmpty())
+            return string.Empty;
+
+        return urlType == UrlTypeEnum.Live ? chnnelid.IsNullOrEmpty() ? $"{GetServerUrl()}/{GetUserName()}/{GetPassword()}/{live}" : $"{GetServerUrl()}/{pathType}/{GetUserName()}/{GetPassword()}/{live}" + "|" + chnnelid : chnnelid.IsNullOrEmpty() ? $"{GetServerUrl()}/{pathType}/{GetUserName()}/{GetPassword()}/{live}" : $"{GetServerUrl()}/{pathType}/{GetUserName()}/{GetPassword()}/{live}" + "|" + chnnelid;
+    }
+}
