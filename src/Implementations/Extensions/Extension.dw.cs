@@ -29,8 +29,8 @@ public sealed class PlaylistLoader
         {
             using var client = new libmpv.HttpWeb.HttpWebClient();
 
-            client.Accept = HttpHeaders.aco;
-            client.HttpProxy = PortalClient2.oo();
+            client.Accept = HttpHeaders.allaccept;
+            client.HttpProxy = PortalClient2.GetHttpProxy();
 
             using var stream = client.GetStream(url);
 

@@ -1,0 +1,4 @@
+public static class HttpHeaders
+{
+    public const string allaccept = "*/*";
+}
