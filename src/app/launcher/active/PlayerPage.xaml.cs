@@ -5,8 +5,6 @@ using torvizo_player.Controls.MessageBox;
 using torvizo_player.Controls.OpenDialog;
 using torvizo_player.Helpers;
 using torvizo_player.M3U;
-using torvizo_player.M3U.M3UFile.Entities;
-using torvizo_player.M3U.M3UFile.EPG;
 using torvizo_player.M3U.Models;
 using torvizo_player.M3U.Xtream.Entities;
 using torvizo_player.Pages.Other;
@@ -47,7 +45,7 @@ namespace Playback
             {
                 ClearFilter();
             }
-            string pinSetting = MainWindow.ConfigMng.Instance.Pin;
+            string pinSetting = torvizo_player.MainWindow.ConfigMng.Instance.Pin;
             if (pinSetting.Any()
                 && (context.categoryName == StringTable.Lookup(-383514121)
                     || pinCode.IndexOfAnyArrayInsensitive(new string[]
@@ -238,7 +236,7 @@ namespace Playback
 
             internal void ApplyAudioTrack()
             {
-                page.mediaPlayer.AudioTrack = trackLabel;
+                page.TopPanelMpvPlayer.AudioTrack = trackLabel;
             }
         }
 

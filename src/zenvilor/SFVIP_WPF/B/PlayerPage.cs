@@ -6,10 +6,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using libmpv.Player;
-using sfvip_player.M3U;
-using sfvip_player.M3U.Models;
-using sfvip_player.Helpers;
-using sfvip_player.Pages.Other;
+using torvizo_player.M3U;
+using torvizo_player.M3U.Models;
+using torvizo_player.Helpers;
+using torvizo_player.Pages.Other;
 
 namespace Playback
 {
@@ -23,43 +23,43 @@ namespace Playback
                 context.Context = this;
                 if (this.bli == StringTable.Lookup(-383514121))
                 {
-                    if (this.blg.bik() == PortalType.UserPass)
+                    if (this.blg.GetPortalType() == PortalType.UserPass)
                     {
-                        context.Item = await PortalClient.LoadChannelEntriesAsync(null, this.blg.bdp.Token);
+                        context.Item = await PortalClient.LoadChannelEntriesAsync(null, this.blg.loadCancellation.Token);
                     }
                     else
                     {
-                        context.Item = await PortalClient2.nz(this.bli, this.blg.bdp.Token);
+                        context.Item = await PortalClient2.nz(this.bli, this.blg.loadCancellation.Token);
                     }
                 }
                 else
                 {
-                    if (this.blg.bik() == PortalType.UserPass)
+                    if (this.blg.GetPortalType() == PortalType.UserPass)
                     {
-                        context.Item = await PortalClient.LoadChannelEntriesAsync(this.bli, this.blg.bdp.Token);
+                        context.Item = await PortalClient.LoadChannelEntriesAsync(this.bli, this.blg.loadCancellation.Token);
                     }
                     else
                     {
-                        context.Item = await PortalClient2.ob(this.bli, this.blg.bdp.Token);
+                        context.Item = await PortalClient2.ob(this.bli, this.blg.loadCancellation.Token);
                     }
                 }
                 await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(new Func<Task>(context.StartAsync), DispatcherPriority.Send);
-                if (this.blg.bdp != null && !this.blg.bdp.IsCancellationRequested)
+                if (this.blg.loadCancellation != null && !this.blg.loadCancellation.IsCancellationRequested)
                 {
-                    this.blg.bdp.Cancel();
-                    this.blg.bdp = null;
+                    this.blg.loadCancellation.Cancel();
+                    this.blg.loadCancellation = null;
                 }
-                if (this.blg.cqm() && this.blg.bdo != null && !this.blg.bdo.IsCancellationRequested)
+                if (this.blg.cqm() && this.blg.backgroundCancellation != null && !this.blg.backgroundCancellation.IsCancellationRequested)
                 {
-                    await this.blg.bik(UrlTypeEnum.Live, this.blg.bdo.Token);
+                    await this.blg.LoadStreamsAsync(UrlTypeEnum.Live, this.blg.backgroundCancellation.Token);
                 }
-                else if (this.blg.bdo != null)
+                else if (this.blg.backgroundCancellation != null)
                 {
-                    if (!this.blg.bdo.IsCancellationRequested)
+                    if (!this.blg.backgroundCancellation.IsCancellationRequested)
                     {
-                        this.blg.bdo.Cancel();
+                        this.blg.backgroundCancellation.Cancel();
                     }
-                    this.blg.bdo = null;
+                    this.blg.backgroundCancellation = null;
                 }
             }
         }
@@ -97,7 +97,7 @@ namespace Playback
             internal void OnPlayerError()
             {
                 this.Page.NotificationMessage = this.ErrorArgs.Text;
-                sfvip_player.MainWindow.Log.anl(StringTable.Lookup(-383514129) + this.ErrorArgs.Text + StringTable.Lookup(-383515051));
+                torvizo_player.MainWindow.Log.Error(StringTable.Lookup(-383514129) + this.ErrorArgs.Text + StringTable.Lookup(-383515051));
                 this.Page.bgg.Text = libmpv.Extensions.StringExtensions.Empty;
                 this.Page.bit();
             }
@@ -105,7 +105,7 @@ namespace Playback
             internal void OnReloadRequested()
             {
                 this.Page.bgc.IsEnabled = false;
-                this.Page.bil(this.Page.cql());
+                this.Page.QueryPlay(this.Page.cql());
                 this.Page.NotificationMessage = StringTable.Lookup(-383514184);
             }
 
@@ -129,10 +129,10 @@ namespace Playback
 
             internal void OnCancelClicked(object s, RoutedEventArgs evt)
             {
-                if (this.Context.cbc.bxy.bdp != null &&
-                    !this.Context.cbc.bxy.bdp.IsCancellationRequested)
+                if (this.Context.cbc.bxy.loadCancellation != null &&
+                    !this.Context.cbc.bxy.loadCancellation.IsCancellationRequested)
                 {
-                    this.Context.cbc.bxy.bdp.Cancel();
+                    this.Context.cbc.bxy.loadCancellation.Cancel();
                 }
 
                 DispatcherHelper.CheckBeginInvokeOnUI(new Action(this.ResetWaitDialog));
@@ -141,7 +141,7 @@ namespace Playback
             internal void ResetWaitDialog()
             {
                 this.WaitDialog.IsArcsActive = false;
-                this.Context.cbc.bxy.cqn();
+                this.Context.cbc.bxy.Refresh();
             }
 
             internal async Task LoadEntriesAsync()
@@ -151,11 +151,11 @@ namespace Playback
                 IList entries;
                 if (this.Context.cbc.bxw == 1)
                 {
-                    entries = await PlaylistLoader.ReadPlaylistAsync(this.Context.cbc.bxx, this.Context.cbc.bxy.bdp.Token);
+                    entries = await PlaylistLoader.ReadPlaylistAsync(this.Context.cbc.bxx, this.Context.cbc.bxy.loadCancellation.Token);
                 }
                 else
                 {
-                    entries = await PlaylistLoader.DownloadPlaylistAsync(this.Context.cbc.bxx, this.Context.cbc.bxy.bef, this.Context.cbc.bxy.bdp.Token);
+                    entries = await PlaylistLoader.DownloadPlaylistAsync(this.Context.cbc.bxx, this.Context.cbc.bxy.bef, this.Context.cbc.bxy.loadCancellation.Token);
                 }
                 context.bpa = entries;
                 if (context.bpa != null && context.bpa.Count > 0)
@@ -168,13 +168,13 @@ namespace Playback
             internal void CloseWaitDialog()
             {
                 this.WaitDialog.IsArcsActive = false;
-                this.Context.cbc.bxy.cqn();
+                this.Context.cbc.bxy.Refresh();
             }
 
             internal void AddChannelEntry()
             {
-                this.Context.cbc.bxy.bdv.Add(new M3UEntry(
-                    this.Context.cbc.bxy.bdv.Count + 1,
+                this.Context.cbc.bxy.channelEntries.Add(new M3UEntry(
+                    this.Context.cbc.bxy.channelEntries.Count + 1,
                     this.ChannelName,
                     this.Context.cbc.bxx,
                     null,
