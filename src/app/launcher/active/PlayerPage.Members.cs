@@ -375,6 +375,7 @@ namespace Playback
             ButtonProgressTimer.Stop();
             ToggleIsPlaying = false;
             MediaLoadedVisibility = Visibility.Collapsed;
+            ChannelButton.IsEnabled = true;
             bgc.IsEnabled = true;
         }
 
