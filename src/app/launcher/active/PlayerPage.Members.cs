@@ -217,6 +217,12 @@ namespace Playback
             }
         }
 
+        private void AddCategory(CategoryLoader loader, int index, string id, string title)
+        {
+            loader.progress = index + 1;
+            categoryItems.Add(new KeyValuePair<string, string>(id, title));
+        }
+
         private void Category_Selected(object sender, SelectionChangedEventArgs e)
         {
             if (!(CategoryList.SelectedItem is KeyValuePair<string, string> category))
@@ -503,11 +509,7 @@ namespace Playback
             public int index;
             public XtreamCategory category;
 
-            internal void Apply()
-            {
-                owner.progress = index + 1;
-                owner.owner.page.categoryItems.Add(new KeyValuePair<string, string>(category.category_id, category.category_name));
-            }
+            internal void Apply() => owner.owner.page.AddCategory(owner, index, category.category_id, category.category_name);
         }
 
         private sealed class MagCategoryUiContext
@@ -516,11 +518,7 @@ namespace Playback
             public int index;
             public MagCategory category;
 
-            internal void Apply()
-            {
-                owner.progress = index + 1;
-                owner.owner.page.categoryItems.Add(new KeyValuePair<string, string>(category.id, category.title));
-            }
+            internal void Apply() => owner.owner.page.AddCategory(owner, index, category.id, category.title);
         }
 
         private sealed class PlaylistContext : PageContext
