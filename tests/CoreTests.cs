@@ -38,12 +38,12 @@ public class CoreTests
     {
         const string mac = "00:1A:79:12:34:56";
 
-        Assert.Equal("2213785DC6113", TokenHasher.RandomToken(mac));
-        Assert.Equal("a7b48b071a49ed4fe8eef23ede037a0b", TokenHasher.RandomKey(mac));
+        Assert.Equal("2213785DC6113", TokenHasher.ComputeMd5Truncated(mac));
+        Assert.Equal("a7b48b071a49ed4fe8eef23ede037a0b", TokenHasher.ComputeSha1Truncated(mac));
         Assert.Equal("667094E7E8FF0347F6EC27A8E8115BE76E2AA9CD5C8F13C6FA00BCEDFAC02B41", TokenHasher.ComputeSha256(mac));
         Assert.Equal("23670326FED4A6FB24D44153DBCA2C35474C2C06", TokenHasher.ComputeSha256PairTruncated(mac, "key"));
         Assert.Equal("", TokenHasher.ComputeSha256Pair(mac, ""));
-        Assert.Equal("", TokenHasher.RandomToken(null));
+        Assert.Equal("", TokenHasher.ComputeMd5Truncated(null));
         Assert.Matches("^[ab]{40}$", TokenHasher.RandomString(40, "ab"));
     }
 

@@ -13,12 +13,12 @@ public static class PathExtensions
     public static string BuildTimestampedPath(this string dir, string file_name, string file_ext)
     {
         DateTime date = DateTime.UtcNow;
-        string log_file = string.Format(StringTable.Lookup(-383507147), date.Year, date.Month, date.Day, date.Hour, date.Minute, date.Second, date.Millisecond);
+        string timestamp = string.Format(StringTable.Lookup(-383507147), date.Year, date.Month, date.Day, date.Hour, date.Minute, date.Second, date.Millisecond);
 
         if (!Directory.Exists(dir))
             Directory.CreateDirectory(dir);
 
-        string path = Path.Combine(dir, file_name + StringTable.Lookup(-383506945) + log_file + StringTable.Lookup(-383506953) + file_ext);
+        string path = Path.Combine(dir, file_name + StringTable.Lookup(-383506945) + timestamp + StringTable.Lookup(-383506953) + file_ext);
 
 
         if (File.Exists(path))

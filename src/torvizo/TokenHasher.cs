@@ -6,7 +6,7 @@ using libmpv.Extensions;
 
 public sealed class TokenHasher
 {
-    private static readonly RandomNumberGenerator ran = RandomNumberGenerator.Create();
+    private static readonly RandomNumberGenerator rng = RandomNumberGenerator.Create();
 
     public static string RandomString(int size, string alphabet)
     {
@@ -28,7 +28,7 @@ public sealed class TokenHasher
 
         do
         {
-            ran.GetBytes(bytes);
+            rng.GetBytes(bytes);
             value = BitConverter.ToUInt32(bytes, 0);
         }
         while (value >= limit);
@@ -36,98 +36,94 @@ public sealed class TokenHasher
         return (int)(value % (uint)max);
     }
 
-    public static string RandomToken(string unhashesd)
+    public static string ComputeMd5Truncated(string input)
     {
-        if (!unhashesd.IsNullOrEmpty())
+        if (!input.IsNullOrEmpty())
         {
             string val;
 
-            if ((val = Hash(unhashesd, 'A')) != null)
+            if ((val = Md5(input, 'A')) != null)
                 return val.UnsafeSubstring(0, 13);
         }
 
         return StringTable.Lookup(-383505919);
     }
 
-    public static string RandomKey(string unhashesd)
+    public static string ComputeSha1Truncated(string input)
     {
-        if (!unhashesd.IsNullOrEmpty())
+        if (!input.IsNullOrEmpty())
         {
             string val;
 
-            if ((val = Sha1(unhashesd, 'a')) != null)
+            if ((val = Sha1(input, 'a')) != null)
                 return val.UnsafeSubstring(0, 32);
         }
 
         return StringTable.Lookup(-383505675);
     }
 
-    public static string ComputeSha256(string unhashesd)
+    public static string ComputeSha256(string input)
     {
-        if (!unhashesd.IsNullOrEmpty())
+        if (!input.IsNullOrEmpty())
         {
             string val;
 
-            if ((val = Sha(unhashesd, 'A')) != null)
+            if ((val = Sha256(input, 'A')) != null)
                 return val;
         }
 
         return StringTable.Lookup(-383505716);
     }
 
-    public static string ComputeSha256Checked(string unhashesd)
+    public static string ComputeSha256Checked(string input)
     {
-        if (!unhashesd.IsNullOrEmpty())
+        if (!input.IsNullOrEmpty())
         {
             string val;
 
-            if ((val = Sha(unhashesd, 'A')) != null)
+            if ((val = Sha256(input, 'A')) != null)
                 return val;
         }
 
         return StringTable.Lookup(-383505789);
     }
 
-    public static string ComputeSha256Pair(string unhashesd, string key)
+    public static string ComputeSha256Pair(string input, string key)
     {
-        if (!unhashesd.IsNullOrEmpty() && !key.IsNullOrEmpty())
+        if (!input.IsNullOrEmpty() && !key.IsNullOrEmpty())
         {
             string val;
 
-            if ((val = Sha(unhashesd + key, 'A')) != null)
+            if ((val = Sha256(input + key, 'A')) != null)
                 return val;
         }
 
         return StringTable.Lookup(-383505606);
     }
 
-    public static string ComputeSha256PairTruncated(string unhashesd, string key)
+    public static string ComputeSha256PairTruncated(string input, string key)
     {
-        if (!unhashesd.IsNullOrEmpty() && !key.IsNullOrEmpty())
+        if (!input.IsNullOrEmpty() && !key.IsNullOrEmpty())
         {
             string val;
 
-            if ((val = Sha(unhashesd + key, 'A')) != null)
+            if ((val = Sha256(input + key, 'A')) != null)
                 return val.UnsafeSubstring(0, 40);
         }
 
         return StringTable.Lookup(-383505423);
     }
 
-    private static string Hash(string unhashesd, char a10)
+    private static string Md5(string input, char hexLetter)
     {
         byte[] array;
 
         try
         {
-            string result;
-
             using (MD5 md = MD5.Create())
-                array = md.ComputeHash(Encoding.UTF8.GetBytes(unhashesd));
+                array = md.ComputeHash(Encoding.UTF8.GetBytes(input));
 
-            result = ToHexString(array, 0, array.Length, a10);
-
-            return result;
+            return ToHexString(array, 0, array.Length, hexLetter);
         }
         catch
         {
@@ -137,20 +133,16 @@ public sealed class TokenHasher
         return null;
     }
 
-    private static string Sha1(string unhashesd, char a10)
+    private static string Sha1(string input, char hexLetter)
     {
         byte[] array;
 
         try
         {
-            string result;
-
             using (SHA1 md = SHA1.Create())
-                array = md.ComputeHash(Encoding.UTF8.GetBytes(unhashesd));
+                array = md.ComputeHash(Encoding.UTF8.GetBytes(input));
 
-            result = ToHexString(array, 0, array.Length, a10);
-
-            return result;
+            return ToHexString(array, 0, array.Length, hexLetter);
         }
         catch
         {
@@ -160,20 +152,16 @@ public sealed class TokenHasher
         return null;
     }
 
-    private static string Sha(string unhashesd, char a10)
+    private static string Sha256(string input, char hexLetter)
     {
         byte[] array;
 
         try
         {
-            string result;
-
             using (SHA256 md = SHA256.Create())
-                array = md.ComputeHash(Encoding.UTF8.GetBytes(unhashesd));
+                array = md.ComputeHash(Encoding.UTF8.GetBytes(input));
 
-            result = ToHexString(array, 0, array.Length, a10);
-
-            return result;
+            return ToHexString(array, 0, array.Length, hexLetter);
         }
         catch
         {
@@ -183,7 +171,7 @@ public sealed class TokenHasher
         return null;
     }
 
-    public static string ToHexString(byte[] val, int index, int len, char a10)
+    public static string ToHexString(byte[] val, int index, int len, char hexLetter)
     {
         int num = len * 2;
         char[] array = new char[num];
@@ -192,15 +180,15 @@ public sealed class TokenHasher
         {
             byte b = val[index++];
 
-            array[i] = Nibble2Char(b >> 4 & 15, a10);
-            array[i + 1] = Nibble2Char(b & 15, a10);
+            array[i] = Nibble2Char(b >> 4 & 15, hexLetter);
+            array[i + 1] = Nibble2Char(b & 15, hexLetter);
         }
 
         return new string(array, 0, array.Length);
     }
 
-    private static char Nibble2Char(int a10, char a11)
+    private static char Nibble2Char(int nibble, char hexLetter)
     {
-        return a10 <= 9 ? (char)(a10 + 48) : (char)(a10 - 10 + a11);
+        return nibble <= 9 ? (char)(nibble + 48) : (char)(nibble - 10 + hexLetter);
     }
 }

@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -15,7 +14,7 @@ public sealed class PlaylistLoader
     {
         try
         {
-            return await ParseEntriesAsync(UrlHelper.acs(url), cancellationToken);
+            return await ParseEntriesAsync(File.OpenRead(url), cancellationToken);
         }
         catch
         {
@@ -44,20 +43,17 @@ public sealed class PlaylistLoader
         return null;
     }
 
-    [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static async Task<IList> ParseEntriesAsync(Stream stream, CancellationToken cancellationToken)
     {
-        var mylist = await Task.Run(() => new Parser().Parse(stream), cancellationToken).ConfigureAwait(false);
-
-        return mylist;
+        return await Task.Run(() => new Parser().Parse(stream), cancellationToken).ConfigureAwait(false);
     }
 
-    public static async Task<MagUserInfo> GetUserInfoAsync(string _address, string mac, CancellationToken cancellationToken)
+    public static async Task<MagUserInfo> GetUserInfoAsync(string address, string mac, CancellationToken cancellationToken)
     {
         try
         {
-            var _data = await GetMagPlayerApi(_address, mac, cancellationToken);
-            return _data?.user_info;
+            var data = await GetMagPlayerApi(address, mac, cancellationToken);
+            return data?.user_info;
         }
         catch
         {
@@ -65,16 +61,9 @@ public sealed class PlaylistLoader
         return null;
     }
 
-    [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    private static async Task<MagPlayerApi> GetMagPlayerApi(string _address, string mac, CancellationToken cancellationToken)
+    private static async Task<MagPlayerApi> GetMagPlayerApi(string address, string mac, CancellationToken cancellationToken)
     {
-        var
-            baseAddress = _address;
-        var account = mac;
-
-        var result = await Task.Run(() => account.GetMagPlayerApi(baseAddress), cancellationToken)
+        return await Task.Run(() => mac.GetMagPlayerApi(address), cancellationToken)
             .ConfigureAwait(false);
-
-        return result;
     }
 }

@@ -187,9 +187,9 @@ namespace torvizo_player.M3U
         private static string Login(string address, string mac)
         {
             string token = Call<Session>(address, mac, null, "type=stb&action=handshake&token=")?.token;
-            string sn = TokenHasher.RandomToken(mac);
+            string sn = TokenHasher.ComputeMd5Truncated(mac);
             string profile = $"type=stb&action=get_profile&hd=1&stb_type=MAG250&sn={sn}&device_id={TokenHasher.ComputeSha256(sn)}&device_id2={TokenHasher.ComputeSha256Checked(mac)}" +
-                $"&signature={TokenHasher.ComputeSha256Pair(sn, mac)}&hw_version_2={TokenHasher.RandomKey(mac)}&random={TokenHasher.RandomString(40, "0123456789abcdef")}";
+                $"&signature={TokenHasher.ComputeSha256Pair(sn, mac)}&hw_version_2={TokenHasher.ComputeSha1Truncated(mac)}&random={TokenHasher.RandomString(40, "0123456789abcdef")}";
             if (token.IsNullOrEmpty() || Call<object>(address, mac, token, profile) == null)
                 throw new UnauthorizedAccessException(mac);
             return token;
