@@ -70,8 +70,8 @@ public class PortalTests : IClassFixture<PortalFixture>
 
         Assert.Equal(new[] { "News One", "News Two", "World News" }, Entries(await PortalClient.LoadLiveChannelEntriesAsync("1", none)).Select(e => e.Title));
         Assert.Equal(4, Entries(await PortalClient.LoadLiveChannelEntriesAsync(null, none)).Count);
-        Assert.Equal(new[] { "501", "502" }, Entries(await PortalClient.LoadChannelEntriesAsync("10", none)).Select(e => e.Url));
-        Assert.Equal(3, Entries(await PortalClient.LoadChannelEntriesAsync(null, none)).Count);
+        Assert.Equal(new[] { "501", "502" }, Entries(await PortalClient.LoadVodEntriesAsync("10", none)).Select(e => e.Url));
+        Assert.Equal(3, Entries(await PortalClient.LoadVodEntriesAsync(null, none)).Count);
 
         M3UEntry series = Entries(await PortalClient.LoadPortalByModeAsync("20", 1, none)).Single();
         Assert.Equal(("Harbour Town", "701"), (series.Title, series.Url));
@@ -93,7 +93,7 @@ public class PortalTests : IClassFixture<PortalFixture>
         Assert.Equal(2, epg.epg_listings.Count);
 
         M3UEntry live = Entries(await PortalClient.LoadLiveChannelEntriesAsync("2", none)).Single();
-        M3UEntry vod = Entries(await PortalClient.LoadChannelEntriesAsync("11", none)).Single();
+        M3UEntry vod = Entries(await PortalClient.LoadVodEntriesAsync("11", none)).Single();
         Assert.Equal($"{portal.Stub.Address}/demo/secret/201", PortalClient.BuildStreamUrl(live.Url, live.UrlType, live.StreamType, StringTable.Lookup(-383512900)));
         Assert.Equal($"{portal.Stub.Address}/mp4/demo/secret/601", PortalClient.BuildStreamUrl(vod.Url, vod.UrlType, vod.StreamType, vod.Id));
     }
@@ -115,8 +115,8 @@ public class PortalTests : IClassFixture<PortalFixture>
     {
         await PortalClient2.ConnectAsync(portal.Stub.Address + "/c/", Mac, none);
 
-        Assert.Equal(3, Entries(await PortalClient2.nz(StringTable.Lookup(-383514121), none)).Count);
-        Assert.Equal(new[] { "The Long Road", "Night Train" }, Entries(await PortalClient2.ob("10", none)).Select(e => e.Title));
+        Assert.Equal(3, Entries(await PortalClient2.LoadAllVodEntriesAsync(StringTable.Lookup(-383514121), none)).Count);
+        Assert.Equal(new[] { "The Long Road", "Night Train" }, Entries(await PortalClient2.LoadVodEntriesAsync("10", none)).Select(e => e.Title));
         Assert.Equal(4, Entries(await PortalClient2.LoadLiveEntriesAsync("*", none)).Count);
         M3UEntry series = Entries(await PortalClient2.LoadPortalAsync("20", null, null, 1, none)).Single();
         Assert.Equal(new[] { "1", "2", "1" }, Entries(await PortalClient2.LoadPortalAsync("20", series.Id, null, 2, none)).Select(e => e.Id));
@@ -128,7 +128,7 @@ public class PortalTests : IClassFixture<PortalFixture>
     {
         await PortalClient2.ConnectAsync(portal.Stub.Address + "/c/", Mac, none);
         M3UEntry tmp = Entries(await PortalClient2.LoadLiveEntriesAsync("1", none)).Single(e => e.UseHttpTmpLink != 0);
-        M3UEntry vod = Entries(await PortalClient2.ob("11", none)).Single();
+        M3UEntry vod = Entries(await PortalClient2.LoadVodEntriesAsync("11", none)).Single();
         string series = StringTable.Lookup(-383511243);
 
         PlayEntry live = await PortalClient2.GetLinkPlayUrlAsync(UrlTypeEnum.Live, tmp.Url, series, tmp.Id, none);

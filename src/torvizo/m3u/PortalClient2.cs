@@ -97,9 +97,9 @@ namespace torvizo_player.M3U
         public static Task<PortalItem> LoadLiveEntriesAsync(string category, CancellationToken token) =>
             LoadEntriesAsync($"type=itv&genre={category}", UrlTypeEnum.Live, token);
 
-        public static Task<PortalItem> nz(string name, CancellationToken token) => LoadEntriesAsync("type=vod&category=*", UrlTypeEnum.Vod, token);
+        public static Task<PortalItem> LoadAllVodEntriesAsync(string name, CancellationToken token) => LoadEntriesAsync("type=vod&category=*", UrlTypeEnum.Vod, token);
 
-        public static Task<PortalItem> ob(string category, CancellationToken token) => LoadEntriesAsync($"type=vod&category={category}", UrlTypeEnum.Vod, token);
+        public static Task<PortalItem> LoadVodEntriesAsync(string category, CancellationToken token) => LoadEntriesAsync($"type=vod&category={category}", UrlTypeEnum.Vod, token);
 
         /// <summary>
         /// Series by mode: 1 the series of a category, 2 the seasons (with their episodes) of a series, 3 the episodes of one season.

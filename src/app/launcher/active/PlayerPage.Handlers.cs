@@ -25,22 +25,22 @@ namespace Playback
                 {
                     if (this.blg.GetPortalType() == PortalType.UserPass)
                     {
-                        context.Item = await PortalClient.LoadChannelEntriesAsync(null, this.blg.loadCancellation.Token);
+                        context.Item = await PortalClient.LoadVodEntriesAsync(null, this.blg.loadCancellation.Token);
                     }
                     else
                     {
-                        context.Item = await PortalClient2.nz(this.bli, this.blg.loadCancellation.Token);
+                        context.Item = await PortalClient2.LoadAllVodEntriesAsync(this.bli, this.blg.loadCancellation.Token);
                     }
                 }
                 else
                 {
                     if (this.blg.GetPortalType() == PortalType.UserPass)
                     {
-                        context.Item = await PortalClient.LoadChannelEntriesAsync(this.bli, this.blg.loadCancellation.Token);
+                        context.Item = await PortalClient.LoadVodEntriesAsync(this.bli, this.blg.loadCancellation.Token);
                     }
                     else
                     {
-                        context.Item = await PortalClient2.ob(this.bli, this.blg.loadCancellation.Token);
+                        context.Item = await PortalClient2.LoadVodEntriesAsync(this.bli, this.blg.loadCancellation.Token);
                     }
                 }
                 await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(new Func<Task>(context.StartAsync), DispatcherPriority.Send);

@@ -31,16 +31,16 @@ public sealed class PortalClient
         PlayerApiRaw = 14
     }
 
-    static string _ThisUrl;
-    static string _UserName;
-    static string _Password;
+    static string _serverUrl;
+    static string _userName;
+    static string _password;
     static string _realUrl;
-    public static string GetServerUrl() => _ThisUrl;
-    public static void SetServerUrl(string value) => _ThisUrl = value;
-    public static string GetUserName() => _UserName;
-    public static void SetUserName(string value) => _UserName = value;
-    public static string GetPassword() => _Password;
-    public static void SetPassword(string value) => _Password = value;
+    public static string GetServerUrl() => _serverUrl;
+    public static void SetServerUrl(string value) => _serverUrl = value;
+    public static string GetUserName() => _userName;
+    public static void SetUserName(string value) => _userName = value;
+    public static string GetPassword() => _password;
+    public static void SetPassword(string value) => _password = value;
     public static string GetPathPrefix() => _realUrl;
     public static void SetPathPrefix(string value) => _realUrl = value.Any() ? value.Replace("https", "http").Replace("\"", "") : "";
 
@@ -68,9 +68,9 @@ public sealed class PortalClient
 
             if (pApi.server_info.url.Any())
             {
-                var sposts = url.Split(':')[0];
+                var scheme = url.Split(':')[0];
 
-                SetServerUrl( pApi.server_info.port.Any() ? sposts+"://" + pApi.server_info.url + ":" + pApi.server_info.port : sposts + "://" + pApi.server_info.url);
+                SetServerUrl( pApi.server_info.port.Any() ? scheme+"://" + pApi.server_info.url + ":" + pApi.server_info.port : scheme + "://" + pApi.server_info.url);
                 if (httpProxy.Any())
                 {
                     SetServerUrl( GetServerUrl() + httpProxy);
@@ -97,13 +97,13 @@ public sealed class PortalClient
             {
                 T model=default;
                 var uri = new Uri(url); 
-                using (var htweb = new HttpWebClient())
+                using (var client = new HttpWebClient())
                 {
-                    htweb.UserAgent = GetPathPrefix();
-                    htweb.Referer = $"{uri.Host}:{uri.Port}";
-                    htweb.Accept = HttpHeaders.allaccept;
-                    htweb.HttpProxy = PortalClient2.GetHttpProxy();
-                    string str = !string.IsNullOrEmpty(postData) ? htweb.PostString(url, postData) : htweb.GetString(url);
+                    client.UserAgent = GetPathPrefix();
+                    client.Referer = $"{uri.Host}:{uri.Port}";
+                    client.Accept = HttpHeaders.allaccept;
+                    client.HttpProxy = PortalClient2.GetHttpProxy();
+                    string str = !string.IsNullOrEmpty(postData) ? client.PostString(url, postData) : client.GetString(url);
                     if (str.Any())
                     {
                         model = JsonSerializer.DeserializeObject<T>(str);
@@ -188,95 +188,95 @@ public sealed class PortalClient
     {
         return await RequestAsync<XtreamPanel>(null, RequestKind.Panel, token);
     }
-    public static async Task<PortalItem> LoadLiveChannelEntriesAsync(string myUrl, CancellationToken token)
+    public static async Task<PortalItem> LoadLiveChannelEntriesAsync(string categoryId, CancellationToken token)
     {
         if (GetServerUrl().IsNullOrEmpty())
             return new PortalItem(null, null, null, null, PortalType.UserPass, null);
-        List<M3UEntry> liveChanels = null;
+        List<M3UEntry> liveChannels = null;
         try
         {
-            var items = myUrl.Any() ? await LoadLiveStreamsByCategoryAsync(myUrl, token) : await LoadLiveStreamsAsync(token);
+            var items = categoryId.Any() ? await LoadLiveStreamsByCategoryAsync(categoryId, token) : await LoadLiveStreamsAsync(token);
             if (items != null && items.Count > 0)
             {
-                var VSize = ConfigMng.Instance.LogoSize;
-                liveChanels = new List<M3UEntry>(items.Count);
+                var logoSize = ConfigMng.Instance.LogoSize;
+                liveChannels = new List<M3UEntry>(items.Count);
                 items.ForEachEnumerable((result, i) =>
                 {
-                    liveChanels.Add(new M3UEntry(i + 1, result.name, result.stream_id.ToString(), result.stream_icon, VSize, ".ts", "", result.epg_channel_id, 0, UrlTypeEnum.Live));
+                    liveChannels.Add(new M3UEntry(i + 1, result.name, result.stream_id.ToString(), result.stream_icon, logoSize, ".ts", "", result.epg_channel_id, 0, UrlTypeEnum.Live));
            
                 }, 1, token);
             }
         }
         catch { }
-        return new PortalItem(null, liveChanels, null, null, PortalType.UserPass, null);
+        return new PortalItem(null, liveChannels, null, null, PortalType.UserPass, null);
     }
 
-    public static async Task<PortalItem> LoadChannelEntriesAsync(string myUrl, CancellationToken token)
+    public static async Task<PortalItem> LoadVodEntriesAsync(string categoryId, CancellationToken token)
     {
         if (GetServerUrl().IsNullOrEmpty())
             return new PortalItem(null, null, null, null, PortalType.UserPass, null);
-        List<M3UEntry> vodGroups = null;
+        List<M3UEntry> vodEntries = null;
         try
         {
-            var items = myUrl.Any() ? await LoadVodStreamsByCategoryAsync(myUrl, token) : await LoadVodStreamsAsync(token);
+            var items = categoryId.Any() ? await LoadVodStreamsByCategoryAsync(categoryId, token) : await LoadVodStreamsAsync(token);
             if (items != null && items.Count > 0)
             {
-                var VSize = ConfigMng.Instance.LogoSize;
-                vodGroups = new List<M3UEntry>(items.Count);
+                var logoSize = ConfigMng.Instance.LogoSize;
+                vodEntries = new List<M3UEntry>(items.Count);
                 items.ForEachEnumerable((result, i) =>
                 {
-                    vodGroups.Add(new M3UEntry(i + 1, result.name, result.stream_id.ToString(), result.stream_icon, VSize, result.container_extension, "", "", 0, UrlTypeEnum.Vod));
+                    vodEntries.Add(new M3UEntry(i + 1, result.name, result.stream_id.ToString(), result.stream_icon, logoSize, result.container_extension, "", "", 0, UrlTypeEnum.Vod));
                 }, 1, token);
             }
         }
         catch { }
 
-        return new PortalItem(null, vodGroups, null, null, PortalType.UserPass, null);
+        return new PortalItem(null, vodEntries, null, null, PortalType.UserPass, null);
     }
  
-    public static async Task<PortalItem> LoadSeriesEntriesAsync(string myUrl, CancellationToken token)
+    public static async Task<PortalItem> LoadSeriesEntriesAsync(string categoryId, CancellationToken token)
     {
-        if (GetServerUrl().IsNullOrEmpty() || myUrl.IsNullOrEmpty())
+        if (GetServerUrl().IsNullOrEmpty() || categoryId.IsNullOrEmpty())
             return new PortalItem(null, null, null, null, PortalType.UserPass, null);
-        List<M3UEntry> seriesGroups = null;
+        List<M3UEntry> seriesEntries = null;
         try
         {
-            var items = await LoadSeriesByCategoryAsync(myUrl, token);
+            var items = await LoadSeriesByCategoryAsync(categoryId, token);
             if (items != null && items.Count > 0)
             {
                 var idx = 1;
-                var VSize = ConfigMng.Instance.LogoSize;
-                seriesGroups = new List<M3UEntry>(items.Count);
+                var logoSize = ConfigMng.Instance.LogoSize;
+                seriesEntries = new List<M3UEntry>(items.Count);
                 items.ForEachEnumerable((result) =>
                 {
-                    seriesGroups.Add(new M3UEntry(idx++, result.name, result.series_id.ToString(), result.cover, VSize, ".mp4", "", result.plot, 0, UrlTypeEnum.Series));
+                    seriesEntries.Add(new M3UEntry(idx++, result.name, result.series_id.ToString(), result.cover, logoSize, ".mp4", "", result.plot, 0, UrlTypeEnum.Series));
                 }, token);
             }
         }
         catch { }
-        return new PortalItem(null, seriesGroups, null, null, PortalType.UserPass, null);
+        return new PortalItem(null, seriesEntries, null, null, PortalType.UserPass, null);
     }
 
-    public static async Task<PortalItem> LoadSeriesEpisodesAsync(string userId, CancellationToken token)
+    public static async Task<PortalItem> LoadSeriesEpisodesAsync(string seriesId, CancellationToken token)
     {         
-        if (GetServerUrl().IsNullOrEmpty() || userId.IsNullOrEmpty())
+        if (GetServerUrl().IsNullOrEmpty() || seriesId.IsNullOrEmpty())
             return new PortalItem(null, null, null, null, PortalType.UserPass, null);
-        List<M3UEntry> seriesGroups = null;
+        List<M3UEntry> episodeEntries = null;
         
         try
         {
-            var seriesInfo = await LoadSeriesInfoAsync(userId, token);
+            var seriesInfo = await LoadSeriesInfoAsync(seriesId, token);
             if (seriesInfo?.episodes != null && seriesInfo.episodes.Count>0)
             {
                 var idx = 1;
-                var vSize = ConfigMng.Instance.LogoSize;
-                seriesGroups = new List<M3UEntry>(seriesInfo.episodes.Count);
+                var logoSize = ConfigMng.Instance.LogoSize;
+                episodeEntries = new List<M3UEntry>(seriesInfo.episodes.Count);
                 seriesInfo.episodes.ForEachEnumerable((episodes) =>
                 {
                     episodes.Value.ForEachEnumerable((episode) =>
                     {
-                        seriesGroups.Add(new M3UEntry(idx++, episode.title, episode.id.ToString(),
-                            episode.info?.movie_image, vSize, episode.container_extension, "", episode.info?.plot,
+                        episodeEntries.Add(new M3UEntry(idx++, episode.title, episode.id.ToString(),
+                            episode.info?.movie_image, logoSize, episode.container_extension, "", episode.info?.plot,
                             0,
                             UrlTypeEnum.Series));
                     }, token);
@@ -286,7 +286,7 @@ public sealed class PortalClient
         catch
         {
         }
-        return new PortalItem(null, seriesGroups, null, null, PortalType.UserPass, null);
+        return new PortalItem(null, episodeEntries, null, null, PortalType.UserPass, null);
     }
 
     public static async Task<PortalItem> LoadPortalByModeAsync(string id, int mode, CancellationToken token)
@@ -360,11 +360,11 @@ public sealed class PortalClient
     {
         return await RequestAsync<XtreamEpgListings>(null, RequestKind.DefaultEpg, token);
     }
-    public static string BuildStreamUrl(string live, UrlTypeEnum urlType, string pathType, string chnnelid)
+    public static string BuildStreamUrl(string streamId, UrlTypeEnum urlType, string pathType, string channelId)
     {
         if (GetServerUrl().IsNullOrEmpty())
             return string.Empty;
 
-        return urlType == UrlTypeEnum.Live ? chnnelid.IsNullOrEmpty() ? $"{GetServerUrl()}/{GetUserName()}/{GetPassword()}/{live}" : $"{GetServerUrl()}/{pathType}/{GetUserName()}/{GetPassword()}/{live}" + "|" + chnnelid : chnnelid.IsNullOrEmpty() ? $"{GetServerUrl()}/{pathType}/{GetUserName()}/{GetPassword()}/{live}" : $"{GetServerUrl()}/{pathType}/{GetUserName()}/{GetPassword()}/{live}" + "|" + chnnelid;
+        return urlType == UrlTypeEnum.Live ? channelId.IsNullOrEmpty() ? $"{GetServerUrl()}/{GetUserName()}/{GetPassword()}/{streamId}" : $"{GetServerUrl()}/{pathType}/{GetUserName()}/{GetPassword()}/{streamId}" + "|" + channelId : channelId.IsNullOrEmpty() ? $"{GetServerUrl()}/{pathType}/{GetUserName()}/{GetPassword()}/{streamId}" : $"{GetServerUrl()}/{pathType}/{GetUserName()}/{GetPassword()}/{streamId}" + "|" + channelId;
     }
 }
