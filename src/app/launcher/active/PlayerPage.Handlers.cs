@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
+using libmpv.Extensions;
 using libmpv.Player;
 using torvizo_player.M3U;
 using torvizo_player.M3U.Models;
@@ -21,45 +22,45 @@ namespace Playback
             {
                 ProgramContext context = new ProgramContext();
                 context.Context = this;
-                if (this.bli == StringTable.Lookup(-383514121))
+                if (this.categoryName == StringTable.Lookup(-383514121))
                 {
-                    if (this.blg.GetPortalType() == PortalType.UserPass)
+                    if (this.page.GetPortalType() == PortalType.UserPass)
                     {
-                        context.Item = await PortalClient.LoadVodEntriesAsync(null, this.blg.loadCancellation.Token);
+                        context.Item = await PortalClient.LoadVodEntriesAsync(null, this.page.loadCancellation.Token);
                     }
                     else
                     {
-                        context.Item = await PortalClient2.LoadAllVodEntriesAsync(this.bli, this.blg.loadCancellation.Token);
+                        context.Item = await PortalClient2.LoadAllVodEntriesAsync(this.categoryName, this.page.loadCancellation.Token);
                     }
                 }
                 else
                 {
-                    if (this.blg.GetPortalType() == PortalType.UserPass)
+                    if (this.page.GetPortalType() == PortalType.UserPass)
                     {
-                        context.Item = await PortalClient.LoadVodEntriesAsync(this.bli, this.blg.loadCancellation.Token);
+                        context.Item = await PortalClient.LoadVodEntriesAsync(this.categoryName, this.page.loadCancellation.Token);
                     }
                     else
                     {
-                        context.Item = await PortalClient2.LoadVodEntriesAsync(this.bli, this.blg.loadCancellation.Token);
+                        context.Item = await PortalClient2.LoadVodEntriesAsync(this.categoryName, this.page.loadCancellation.Token);
                     }
                 }
-                await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(new Func<Task>(context.StartAsync), DispatcherPriority.Send);
-                if (this.blg.loadCancellation != null && !this.blg.loadCancellation.IsCancellationRequested)
+                await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(context.StartAsync, DispatcherPriority.Send);
+                if (this.page.loadCancellation != null && !this.page.loadCancellation.IsCancellationRequested)
                 {
-                    this.blg.loadCancellation.Cancel();
-                    this.blg.loadCancellation = null;
+                    this.page.loadCancellation.Cancel();
+                    this.page.loadCancellation = null;
                 }
-                if (this.blg.cqm() && this.blg.backgroundCancellation != null && !this.blg.backgroundCancellation.IsCancellationRequested)
+                if (this.page.IsLiveEnabled() && this.page.backgroundCancellation != null && !this.page.backgroundCancellation.IsCancellationRequested)
                 {
-                    await this.blg.LoadStreamsAsync(UrlTypeEnum.Live, this.blg.backgroundCancellation.Token);
+                    await this.page.LoadStreamsAsync(UrlTypeEnum.Live, this.page.backgroundCancellation.Token);
                 }
-                else if (this.blg.backgroundCancellation != null)
+                else if (this.page.backgroundCancellation != null)
                 {
-                    if (!this.blg.backgroundCancellation.IsCancellationRequested)
+                    if (!this.page.backgroundCancellation.IsCancellationRequested)
                     {
-                        this.blg.backgroundCancellation.Cancel();
+                        this.page.backgroundCancellation.Cancel();
                     }
-                    this.blg.backgroundCancellation = null;
+                    this.page.backgroundCancellation = null;
                 }
             }
         }
@@ -72,7 +73,7 @@ namespace Playback
 
             internal void AddMenuItem(KeyValuePair<string, string> q)
             {
-                if (libmpv.Extensions.StringExtensions.Any(q.Key))
+                if (q.Key.Any())
                 {
                     MenuItem qualitySelector = new MenuItem
                     {
@@ -82,8 +83,8 @@ namespace Playback
                     {
                         qualitySelector.IsChecked = true;
                     }
-                    qualitySelector.Click += this.Page.bim;
-                    this.Page.bga.Items.Add(qualitySelector);
+                    qualitySelector.Click += this.Page.Quality_Click;
+                    this.Page.QualityMenu.Items.Add(qualitySelector);
                 }
             }
         }
@@ -98,21 +99,21 @@ namespace Playback
             {
                 this.Page.NotificationMessage = this.ErrorArgs.Text;
                 torvizo_player.MainWindow.Log.Error(StringTable.Lookup(-383514129) + this.ErrorArgs.Text + StringTable.Lookup(-383515051));
-                this.Page.bgg.Text = libmpv.Extensions.StringExtensions.Empty;
-                this.Page.bit();
+                this.Page.EpgNowText.Text = StringExtensions.Empty;
+                this.Page.ResetAfterError();
             }
 
             internal void OnReloadRequested()
             {
-                this.Page.bgc.IsEnabled = false;
-                this.Page.QueryPlay(this.Page.cql());
+                this.Page.ReloadPanel.IsEnabled = false;
+                this.Page.QueryPlay(this.Page.GetCurrentM3UEntry());
                 this.Page.NotificationMessage = StringTable.Lookup(-383514184);
             }
 
             internal void OnRetryRequested()
             {
-                this.Page.bgc.IsEnabled = false;
-                this.Page.bip(true);
+                this.Page.ReloadPanel.IsEnabled = false;
+                this.Page.ReloadMedia(true);
                 this.Page.NotificationMessage = StringTable.Lookup(-383514198);
             }
         }
@@ -125,58 +126,58 @@ namespace Playback
 
             public double Duration;
 
-            public jm Context;
+            public ChannelAddContext Context;
 
             internal void OnCancelClicked(object s, RoutedEventArgs evt)
             {
-                if (this.Context.cbc.bxy.loadCancellation != null &&
-                    !this.Context.cbc.bxy.loadCancellation.IsCancellationRequested)
+                if (this.Context.source.page.loadCancellation != null &&
+                    !this.Context.source.page.loadCancellation.IsCancellationRequested)
                 {
-                    this.Context.cbc.bxy.loadCancellation.Cancel();
+                    this.Context.source.page.loadCancellation.Cancel();
                 }
 
-                DispatcherHelper.CheckBeginInvokeOnUI(new Action(this.ResetWaitDialog));
+                DispatcherHelper.CheckBeginInvokeOnUI(this.ResetWaitDialog);
             }
 
             internal void ResetWaitDialog()
             {
                 this.WaitDialog.IsArcsActive = false;
-                this.Context.cbc.bxy.Refresh();
+                this.Context.source.page.Refresh();
             }
 
             internal async Task LoadEntriesAsync()
             {
-                gz context = new gz();
-                context.bpb = this;
+                AddedEntriesContext context = new AddedEntriesContext();
+                context.adder = this;
                 IList entries;
-                if (this.Context.cbc.bxw == 1)
+                if (this.Context.source.mode == 1)
                 {
-                    entries = await PlaylistLoader.ReadPlaylistAsync(this.Context.cbc.bxx, this.Context.cbc.bxy.loadCancellation.Token);
+                    entries = await PlaylistLoader.ReadPlaylistAsync(this.Context.source.location, this.Context.source.page.loadCancellation.Token);
                 }
                 else
                 {
-                    entries = await PlaylistLoader.DownloadPlaylistAsync(this.Context.cbc.bxx, this.Context.cbc.bxy.bef, this.Context.cbc.bxy.loadCancellation.Token);
+                    entries = await PlaylistLoader.DownloadPlaylistAsync(this.Context.source.location, this.Context.source.page.Referrer, this.Context.source.page.loadCancellation.Token);
                 }
-                context.bpa = entries;
-                if (context.bpa != null && context.bpa.Count > 0)
+                context.entries = entries;
+                if (context.entries != null && context.entries.Count > 0)
                 {
-                    await DispatcherHelper.RunAsyncOnUI(new Action(context.bpc));
+                    await DispatcherHelper.RunAsyncOnUI(context.Apply);
                 }
-                DispatcherHelper.InvokeOnUI(new Action(this.CloseWaitDialog));
+                DispatcherHelper.InvokeOnUI(this.CloseWaitDialog);
             }
 
             internal void CloseWaitDialog()
             {
                 this.WaitDialog.IsArcsActive = false;
-                this.Context.cbc.bxy.Refresh();
+                this.Context.source.page.Refresh();
             }
 
             internal void AddChannelEntry()
             {
-                this.Context.cbc.bxy.channelEntries.Add(new M3UEntry(
-                    this.Context.cbc.bxy.channelEntries.Count + 1,
+                this.Context.source.page.channelEntries.Add(new M3UEntry(
+                    this.Context.source.page.channelEntries.Count + 1,
                     this.ChannelName,
-                    this.Context.cbc.bxx,
+                    this.Context.source.location,
                     null,
                     this.Duration,
                     null,

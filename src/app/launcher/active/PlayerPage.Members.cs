@@ -48,7 +48,7 @@ namespace Playback
         private int seriesMode;
         private string seriesCategory;
         private M3UEntry currentEntry;
-        private bool isSubtitle;
+        private bool isPlayerConfigured;
         private IptvRepeat iptvRepeat;
         private string selectedQuality = "no";
 
@@ -68,9 +68,9 @@ namespace Playback
 
         private CancellationTokenSource CancellationTokenSrc { get; set; }
         private DispatcherTimer ButtonProgressTimer { get; }
-        public bool IsUseWhiteUserAgent { get; set; }
+        public bool UsePortalUserAgent { get; set; }
         public string PlayerUserAgent { get; set; }
-        private string bef => ConfigMng.Instance.Referrer;
+        private string Referrer => ConfigMng.Instance.Referrer;
 
         private bool isBuffering;
         public bool IsBuffering { get => isBuffering; set => Set(ref isBuffering, value); }
@@ -114,21 +114,21 @@ namespace Playback
         }
 
         internal PortalType GetPortalType() => portalType;
-        private bool IsEnabledApiTest() => connectionState == 2;
-        private bool IsSubtitle() => isSubtitle;
-        private void SetIsSubtitle(bool value) => isSubtitle = value;
+        private bool IsConnecting() => connectionState == 2;
+        private bool IsPlayerConfigured() => isPlayerConfigured;
+        private void SetIsPlayerConfigured(bool value) => isPlayerConfigured = value;
         private void SetIsLoading(bool value) => Mouse.OverrideCursor = value ? Cursors.Wait : null;
         private bool IsShowImageLogo() => ConfigMng.Instance.LogoSize > 0;
         private void SetIptvRepeatMode(IptvRepeat mode) => iptvRepeat = mode;
         private void SetCurrentM3UEntry(M3UEntry entry) => currentEntry = entry;
-        private M3UEntry cql() => currentEntry;
+        private M3UEntry GetCurrentM3UEntry() => currentEntry;
         private T GetResource<T>(string key) => (T)FindResource(key);
         private string GetPlayUrl(string url) => PortalClient2.GetPlayUrl(url);
         private bool IsSeriesEnabled() => portal?.SeriesCategories?.Count > 0;
-        private bool cqm() => portal?.Items?.Count > 0;
+        private bool IsLiveEnabled() => portal?.Items?.Count > 0;
         private void ClearFilter() => FilterText = StringExtensions.Empty;
         private void RefreshView() => CollectionViewSource.GetDefaultView(channelEntries).Refresh();
-        private void CallWndMediaTransportButtonProgressTimerEnabled() => ButtonProgressTimer.Start();
+        private void StartProgressTimer() => ButtonProgressTimer.Start();
 
         private void ShowOverlay(UIElement content)
         {
@@ -189,8 +189,8 @@ namespace Playback
             await RunWithWait(wait, new ConnectHandler { page = this, waitPage = wait }.OnCancelConnectClick, async () => portal = portalType == PortalType.UserPass
                 ? await PortalClient.LoadPortalAsync(address, "", user, password, loadCancellation.Token)
                 : await PortalClient2.ConnectAsync(address, user, loadCancellation.Token));
-            IsUseWhiteUserAgent = portalType == PortalType.Mac;
-            PlayerUserAgent = IsUseWhiteUserAgent ? PortalClient2.UserAgent : null;
+            UsePortalUserAgent = portalType == PortalType.Mac;
+            PlayerUserAgent = UsePortalUserAgent ? PortalClient2.UserAgent : null;
             if (connectionState == 2)
             {
                 NotificationMessage = portal?.Items == null ? "Connection failed" : portal.UserInfo?.exp_date.Any() == true ? "Expires " + portal.UserInfo.exp_date : "Connected";
@@ -234,7 +234,7 @@ namespace Playback
             }
             else if (CategoryKind.SelectedIndex == 1)
             {
-                var scope = new PortalLoadScope { blg = this, bli = category.Key.Any() ? category.Key : category.Value, waitPage = new PleaseWait() };
+                var scope = new PortalLoadScope { page = this, categoryName = category.Key.Any() ? category.Key : category.Value, waitPage = new PleaseWait() };
                 _ = RunWithWait(scope.waitPage, scope.OnCancelClick, scope.LoadPortalAsync);
             }
             else
@@ -246,7 +246,7 @@ namespace Playback
 
         private void StartSeriesLoad(int mode, string id, string movieId)
         {
-            var handler = new ConnectHandler { page = this, waitPage = new PleaseWait(), portalMode = mode, username = id, host = seriesCategory, secret = movieId };
+            var handler = new ConnectHandler { page = this, waitPage = new PleaseWait(), portalMode = mode, id = id, category = seriesCategory, movieId = movieId };
             _ = RunWithWait(handler.waitPage, handler.OnCancelConnectClick, handler.ConnectAsync);
         }
 
@@ -299,14 +299,14 @@ namespace Playback
 
         private async void StartAddSource(string source)
         {
-            var adder = new ChannelAdder { WaitDialog = new PleaseWait(), Context = new jm { cbc = new AddSource { bxy = this, bxw = source.IsHttp() ? 2 : 1, bxx = source } } };
+            var adder = new ChannelAdder { WaitDialog = new PleaseWait(), Context = new ChannelAddContext { source = new AddSource { page = this, mode = source.IsHttp() ? 2 : 1, location = source } } };
             await RunWithWait(adder.WaitDialog, adder.OnCancelClicked, adder.LoadEntriesAsync);
         }
 
         private void AddChannel_Click(object sender, RoutedEventArgs e)
         {
             if (AddUrl.Text.IsHttp())
-                new ChannelAdder { ChannelName = AddName.Text.TrimFast(), Duration = -1, Context = new jm { cbc = new AddSource { bxy = this, bxx = AddUrl.Text.TrimFast() } } }.AddChannelEntry();
+                new ChannelAdder { ChannelName = AddName.Text.TrimFast(), Duration = -1, Context = new ChannelAddContext { source = new AddSource { page = this, location = AddUrl.Text.TrimFast() } } }.AddChannelEntry();
         }
 
         private void CloseEntry_Click(object sender, RoutedEventArgs e) => EpgPanel.Visibility = Visibility.Collapsed;
@@ -359,13 +359,13 @@ namespace Playback
 
         private void FillQualityMenu()
         {
-            bga.Items.Clear();
+            QualityMenu.Items.Clear();
             var handler = new OptionMenuHandler { SelectedValue = selectedQuality, Page = this };
             foreach (KeyValuePair<string, string> quality in qualities)
                 handler.AddMenuItem(quality);
         }
 
-        private void bim(object sender, RoutedEventArgs e)
+        private void Quality_Click(object sender, RoutedEventArgs e)
         {
             selectedQuality = qualities[(string)((MenuItem)sender).Header];
             TopPanelMpvPlayer.Api.SetPropertyString("hls-bitrate", selectedQuality);
@@ -376,16 +376,16 @@ namespace Playback
 
         private void Retry_Click(object sender, RoutedEventArgs e) => new PlayerEventHandlers { Page = this }.OnRetryRequested();
 
-        private void bit()
+        private void ResetAfterError()
         {
             ButtonProgressTimer.Stop();
             ToggleIsPlaying = false;
             MediaLoadedVisibility = Visibility.Collapsed;
             ChannelButton.IsEnabled = true;
-            bgc.IsEnabled = true;
+            ReloadPanel.IsEnabled = true;
         }
 
-        private void bip(bool play)
+        private void ReloadMedia(bool play)
         {
             TopPanelMpvPlayer.Load(TopPanelMpvPlayer.Url, TopPanelMpvPlayer.Title, play);
             if (play)
@@ -400,9 +400,9 @@ namespace Playback
         {
             IsBuffering = false;
             ChannelButton.IsEnabled = true;
-            bgc.IsEnabled = false;
+            ReloadPanel.IsEnabled = false;
             FillAudioMenu();
-            CallWndMediaTransportButtonProgressTimerEnabled();
+            StartProgressTimer();
         }
 
         private void OnMediaEvent(object sender, EventArgs e)
@@ -417,9 +417,9 @@ namespace Playback
             {
                 ToggleIsPlaying = false;
                 if (iptvRepeat == IptvRepeat.RepeatOne)
-                    QueryPlay(cql());
+                    QueryPlay(GetCurrentM3UEntry());
                 else if (iptvRepeat == IptvRepeat.RepeatList && channelEntries.Count > 0)
-                    QueryPlay(channelEntries[(channelEntries.IndexOf(cql()) + 1) % channelEntries.Count]);
+                    QueryPlay(channelEntries[(channelEntries.IndexOf(GetCurrentM3UEntry()) + 1) % channelEntries.Count]);
             });
         }
 
@@ -427,7 +427,7 @@ namespace Playback
         {
             long now = StringExtensions.CurrentUnixTimestamp();
             MagEpgItem current = EpgListItems?.FirstOrDefault(item => item.start_timestamp <= now && now < item.stop_timestamp);
-            bgg.Text = current?.name ?? StringExtensions.Empty;
+            EpgNowText.Text = current?.name ?? StringExtensions.Empty;
             if (current == null)
                 return;
 
@@ -555,11 +555,11 @@ namespace Playback
 
         private sealed partial class PortalLoadScope
         {
-            public PlayerPage blg;
-            public string bli;
+            public PlayerPage page;
+            public string categoryName;
             public PleaseWait waitPage;
 
-            internal void OnCancelClick(object sender, RoutedEventArgs e) => blg.CancelLoad(waitPage);
+            internal void OnCancelClick(object sender, RoutedEventArgs e) => page.CancelLoad(waitPage);
         }
 
         private sealed class ProgramContext
@@ -570,33 +570,33 @@ namespace Playback
             internal Task StartAsync()
             {
                 if (Item?.Items != null)
-                    Context.blg.ReplaceEntries(Item.Items);
-                Context.blg.HideWait(Context.waitPage);
+                    Context.page.ReplaceEntries(Item.Items);
+                Context.page.HideWait(Context.waitPage);
                 return Task.CompletedTask;
             }
         }
 
         private sealed class AddSource
         {
-            public PlayerPage bxy;
-            public int bxw;
-            public string bxx;
+            public PlayerPage page;
+            public int mode;
+            public string location;
         }
 
-        private sealed class jm
+        private sealed class ChannelAddContext
         {
-            public AddSource cbc;
+            public AddSource source;
         }
 
-        private sealed class gz
+        private sealed class AddedEntriesContext
         {
-            public ChannelAdder bpb;
-            public IList bpa;
+            public ChannelAdder adder;
+            public IList entries;
 
-            internal void bpc()
+            internal void Apply()
             {
-                bpb.Context.cbc.bxy.portalType = PortalType.M3U;
-                bpb.Context.cbc.bxy.ReplaceEntries(bpa);
+                adder.Context.source.page.portalType = PortalType.M3U;
+                adder.Context.source.page.ReplaceEntries(entries);
             }
         }
     }

@@ -19,7 +19,7 @@ namespace Playback
     {
         private async void QueryPlay(M3UEntry m3UEntry)
         {
-            if (IsEnabledApiTest())
+            if (IsConnecting())
             {
                 return;
             }
@@ -30,7 +30,7 @@ namespace Playback
 
             ChannelButton.IsEnabled = false;
 
-            if (IsSubtitle() == false)
+            if (IsPlayerConfigured() == false)
             {
                 TopPanelMpvPlayer.MediaPaused += OnMediaPauseChange;
                 TopPanelMpvPlayer.MediaResumed += OnMediaResumed;
@@ -54,7 +54,7 @@ namespace Playback
 
                 string userAgent;
 
-                if(IsUseWhiteUserAgent && PlayerUserAgent.Any())
+                if(UsePortalUserAgent && PlayerUserAgent.Any())
                 {
                     userAgent = PlayerUserAgent;
                 }
@@ -80,12 +80,7 @@ namespace Playback
                     TopPanelMpvPlayer.HttpProxy = playerHttpProxy;
                 }
                 
-                SetIsSubtitle(true);
-                
-                playerHeaderFields = null;
-                playerReferrer = null;
-                userAgent = null;
-                playerHttpProxy = null;
+                SetIsPlayerConfigured(true);
             }
 
             PlayerLogo.Visibility = Visibility.Collapsed;
@@ -108,7 +103,7 @@ namespace Playback
 
             if (TopPanelMpvPlayer.IsPlaying)
             {
-                CallWndMediaTransportButtonProgressTimerEnabled();
+                StartProgressTimer();
 
                 await Task.Delay(100);
             }
@@ -389,9 +384,6 @@ namespace Playback
                         CancellationTokenSrc.Dispose();
                         CancellationTokenSrc = null;
                     }
-                    
-                    playEntry = null;
-                    playUrl = null;
                 }
             }
             catch (Exception e)

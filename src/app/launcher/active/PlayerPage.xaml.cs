@@ -27,7 +27,7 @@ namespace Playback
 {
     public sealed partial class PlayerPage : Page, INotifyPropertyChanged
     {
-        private async void LoadCategoryWithPinCheck(string categoryName, string pinCode)
+        private async void LoadCategoryWithPinCheck(string categoryName, string categoryTitle)
         {
             PinLoadContext context = new PinLoadContext();
             context.page = this;
@@ -48,7 +48,7 @@ namespace Playback
             string pinSetting = torvizo_player.MainWindow.ConfigMng.Instance.Pin;
             if (pinSetting.Any()
                 && (context.categoryName == StringTable.Lookup(-383514121)
-                    || pinCode.IndexOfAnyArrayInsensitive(new string[]
+                    || categoryTitle.IndexOfAnyArrayInsensitive(new string[]
                     {
                         StringTable.Lookup(-383513016),
                         StringTable.Lookup(-383513022),
@@ -66,9 +66,9 @@ namespace Playback
                     return;
                 }
             }
-            if (!pinCode.IsNullOrEmpty())
+            if (!categoryTitle.IsNullOrEmpty())
             {
-                NotificationMessage = StringTable.Lookup(-383513129) + pinCode;
+                NotificationMessage = StringTable.Lookup(-383513129) + categoryTitle;
             }
             if (loadCancellation != null && !loadCancellation.IsCancellationRequested)
             {
@@ -160,9 +160,9 @@ namespace Playback
             public PlayerPage page;
             public PleaseWait waitPage;
             public int portalMode;
-            public string username;
-            public string host;
-            public string secret;
+            public string id;
+            public string category;
+            public string movieId;
 
             internal void OnCancelConnectClick(object sender, RoutedEventArgs e)
             {
@@ -188,16 +188,16 @@ namespace Playback
             {
                 SessionContext sessionContext = new SessionContext();
                 sessionContext.handler = this;
-                bool useUserPass;
+                bool loadSeriesInBackground;
                 if (page.GetPortalType() == PortalType.UserPass)
                 {
-                    useUserPass = portalMode == 2;
-                    sessionContext.session = await PortalClient.LoadPortalByModeAsync(username, portalMode, page.loadCancellation.Token);
+                    loadSeriesInBackground = portalMode == 2;
+                    sessionContext.session = await PortalClient.LoadPortalByModeAsync(id, portalMode, page.loadCancellation.Token);
                 }
                 else
                 {
-                    useUserPass = portalMode >= 3;
-                    sessionContext.session = await PortalClient2.LoadPortalAsync(host, secret, username, portalMode, page.loadCancellation.Token);
+                    loadSeriesInBackground = portalMode >= 3;
+                    sessionContext.session = await PortalClient2.LoadPortalAsync(category, movieId, id, portalMode, page.loadCancellation.Token);
                 }
                 await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(sessionContext.ApplyAsync, DispatcherPriority.Send);
                 if (page.loadCancellation != null && !page.loadCancellation.IsCancellationRequested)
@@ -205,7 +205,7 @@ namespace Playback
                     page.loadCancellation.Cancel();
                     page.loadCancellation = null;
                 }
-                if (useUserPass && page.IsSeriesEnabled() && page.backgroundCancellation != null && !page.backgroundCancellation.IsCancellationRequested)
+                if (loadSeriesInBackground && page.IsSeriesEnabled() && page.backgroundCancellation != null && !page.backgroundCancellation.IsCancellationRequested)
                 {
                     await page.LoadStreamsAsync(UrlTypeEnum.Series, page.backgroundCancellation.Token);
                 }
