@@ -71,15 +71,15 @@ namespace Playback
 
             public PlayerPage Page;
 
-            internal void AddMenuItem(KeyValuePair<string, string> q)
+            internal void AddMenuItem(KeyValuePair<string, string> quality)
             {
-                if (q.Key.Any())
+                if (quality.Key.Any())
                 {
                     MenuItem qualitySelector = new MenuItem
                     {
-                        Header = q.Key
+                        Header = quality.Key
                     };
-                    if (this.SelectedValue == q.Value)
+                    if (this.SelectedValue == quality.Value)
                     {
                         qualitySelector.IsChecked = true;
                     }
